@@ -91,9 +91,7 @@ namespace PrePlotCheck.Checks
                 "{0} {1} hand-typed text (e.g. {2}). The number will not update if the geometry changes.",
                 count, count == 1 ? "dimension has" : "dimensions have", list);
 
-            issues.Add(new Issue(Severity.Warning, Name, spaceName, message,
-                "Select the dimension, open the Properties palette and clear the Text override field " +
-                "so the measured value shows again. Keep it only if the typed text is intended."));
+            issues.Add(new Issue(Severity.Warning, Name, spaceName, message, Hints.DimensionTextOverride));
         }
 
         private static bool IsHandTyped(string text)

@@ -52,8 +52,7 @@ namespace PrePlotCheck.Checks
                     // apart from others.
                     issues.Add(new Issue(Severity.Info, Name, layout.LayoutName,
                         others == 0 ? "Layout is empty." : "Layout has no viewports. It prints only what is drawn directly in paper space (frame, title block, images).",
-                        "Open this layout and create a viewport (command MVIEW) if the drawing should appear on the sheet, " +
-                        "or delete the layout if it is not needed."));
+                        Hints.LayoutNoViewport));
                 }
             }
         }

@@ -18,6 +18,29 @@ namespace PrePlotCheck.Checks
             get { return "Layers"; }
         }
 
+        public void Run(Database db, Transaction tr, List<Issue> issues)
+        {
+            // Defpoints never plots, whatever its Plot setting says.
+            HashSet<string> nonPlot = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { Defpoints };
+
+            LayerTable layers = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForRead);
+            foreach (ObjectId id in layers)
+            {
+                LayerTableRecord layer = (LayerTableRecord)tr.GetObject(id, OpenMode.ForRead);
+                if (!layer.IsPlottable)
+                {
+                    nonPlot.Add(layer.Name);
+                }
+            }
+
+            Scan(tr, SymbolUtilityServices.GetBlockModelSpaceId(db), Issue.ModelName, nonPlot, issues);
+
+            foreach (Layout layout in LayoutHelper.GetPaperLayouts(db, tr))
+            {
+                Scan(tr, layout.BlockTableRecordId, layout.LayoutName, nonPlot, issues);
+            }
+        }
+
         private void Scan(Transaction tr, ObjectId spaceId, string spaceName, HashSet<string> nonPlot, List<Issue> issues)
         {
             BlockTableRecord space = (BlockTableRecord)tr.GetObject(spaceId, OpenMode.ForRead);
