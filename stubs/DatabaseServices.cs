@@ -570,9 +570,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
             folders.AddRange(SupportFolders);
 
-            if (File.Exists(fileName))
+            if (Path.IsPathRooted(fileName) && File.Exists(fileName))
             {
-                return Path.GetFullPath(fileName);
+                return fileName;
             }
             foreach (string folder in folders)
             {
