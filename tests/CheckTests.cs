@@ -147,6 +147,7 @@ namespace PrePlotCheck.Tests
             Drawing.TitleBlock(Drawing.Sheet(db, "A2"), "Sheet No", " a-01 ", "Drawn", "???");
             Drawing.TitleBlock(Drawing.Sheet(db, "A3"), "DWG-NO", "");
             Drawing.TitleBlock(Drawing.Sheet(db, "A4"), "REVISION", "TBD");
+            Drawing.TitleBlock(Drawing.Sheet(db, "A5"), "SHEETNO", "B-01", "DWGNO", "B-01");
 
             Assert.Equal(new[]
             {

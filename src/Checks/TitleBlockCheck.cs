@@ -107,7 +107,10 @@ namespace PrePlotCheck.Checks
                                     sheets = new List<string>();
                                     numbers[value] = sheets;
                                 }
-                                sheets.Add(layout.LayoutName);
+                                if (!sheets.Contains(layout.LayoutName))
+                                {
+                                    sheets.Add(layout.LayoutName);
+                                }
                             }
                         }
                         else if (isTitle && value.Length == 0)
