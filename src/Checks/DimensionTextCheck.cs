@@ -30,7 +30,7 @@ namespace PrePlotCheck.Checks
             // opened.
             RXClass dimensionClass = RXObject.GetClass(typeof(Dimension));
 
-            Scan(tr, SymbolUtilityServices.GetBlockModelSpaceId(db), "Model", dimensionClass, issues);
+            Scan(tr, SymbolUtilityServices.GetBlockModelSpaceId(db), Issue.ModelName, dimensionClass, issues);
 
             foreach (Layout layout in LayoutHelper.GetPaperLayouts(db, tr))
             {
