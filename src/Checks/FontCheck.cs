@@ -8,7 +8,7 @@ namespace PrePlotCheck.Checks
     /// <summary>
     /// Reports fonts used by text styles that cannot be found.
     /// </summary>
-    internal partial class FontCheck : ICheck
+    internal class FontCheck : ICheck
     {
         /// <summary>
         /// Short group label; the other checks pass their Name with each issue.

@@ -9,7 +9,7 @@ namespace PrePlotCheck.Checks
     /// <summary>
     /// Geometry on non-plotting layers (or on Defpoints) does not appear in the plot.
     /// </summary>
-    internal partial class NonPlotLayerCheck : ICheck
+    internal class NonPlotLayerCheck : ICheck
     {
         private const string Defpoints = "Defpoints";
 
