@@ -65,11 +65,11 @@ namespace PrePlotCheck.Checks
 
             foreach (DBDictionaryEntry entry in pdfDict)
             {
-                // Opening the definition can throw when it cannot be read.
-                string recorded = null;
                 // recorded stays null when GetObject itself throws, so the message then reads
                 // "unknown path".
+                string recorded = null;
                 string active = null;
+                // Opening the definition can throw when it cannot be read.
                 try
                 {
                     UnderlayDefinition def = tr.GetObject(entry.Value, OpenMode.ForRead) as UnderlayDefinition;
